@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Collections.Specialized;
-using DRAVEVIO.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio;
 using System.Linq;
 using System.ComponentModel;
 

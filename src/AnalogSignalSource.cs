@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
-using DataRecorderDBSink;
 
 namespace RobotStudio.UI.DataRecorder
 {

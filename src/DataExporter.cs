@@ -242,15 +242,15 @@ namespace RobotStudio.UI.DataRecorder
 
 					// The cell type follows the signal's DataType; other data types leave the cell
 					// unwritten.
-					if (signale[j].DataType == SignalDataType.Float)
+					if (signale[j].DataType == SignalDataType.SignalNumber)
 					{
 						sheet.SetCellValue(row, j + 1, val, CellValues.Number, numberFormat);
 					}
-					else if (signale[j].DataType == SignalDataType.Boolean)
+					else if (signale[j].DataType == SignalDataType.SignalBoolean)
 					{
 						sheet.SetCellValue(row, j + 1, val, CellValues.Number, dateFormat);
 					}
-					else if (signale[j].DataType == SignalDataType.String)
+					else if (signale[j].DataType == SignalDataType.SignalText)
 					{
 						sheet.SetCellValue(row, j + 1, val, CellValues.String, boldStyle);
 					}

@@ -1,4 +1,3 @@
-using DataRecorderDBSink;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using ABB.Robotics.Math;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -535,7 +534,7 @@ namespace RobotStudio.UI.DataRecorder {
                     continue;
                 }
 
-                if(dbSignal.DataType == SignalDataType.Analog) {
+                if(dbSignal.DataType == SignalDataType.SignalNumber) {
                     // Discrete interpolation is drawn as stairs.
                     bool isStairs = dbSignal.InterpolationType == SignalInterpolationType.Discrete;
                     AnalogSignalSource source = new AnalogSignalSource(this, dbSignal.SignalId, this.Session.Live);
@@ -567,7 +566,7 @@ namespace RobotStudio.UI.DataRecorder {
                     analogSignal.MinMax = source.GetMinMax();
                     AnalogSignals.Add(analogSignal);
                 }
-                else if (dbSignal.DataType == SignalDataType.Digital) {
+                else if (dbSignal.DataType == SignalDataType.SignalBoolean) {
                     DigitalSignalSource source = new DigitalSignalSource(this, dbSignal.SignalId, this.Session.Live);
                     var digitalSignal = new VmDigitalSignal(this, name, dbSignal.DisplayPath, dbSignal.Tag, dbSignal.Id, source);
                     if (digitalSignal.Brush == null) {
@@ -578,7 +577,7 @@ namespace RobotStudio.UI.DataRecorder {
                     }
                     DigitalSignals.Add(digitalSignal);
                 }
-                else if (dbSignal.DataType == SignalDataType.Event) {
+                else if (dbSignal.DataType == SignalDataType.SignalText) {
                     EventDataSource source = new EventDataSource(this, dbSignal.SignalId, this.Session.Live);
                     var evtSignal = new VmEventSignal(this, name, dbSignal.DisplayPath, dbSignal.Tag, dbSignal.Id, source);
                     if (evtSignal.Brush == null) {

@@ -1,4 +1,3 @@
-using ABB.Robotics.Math;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

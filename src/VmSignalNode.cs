@@ -1,7 +1,7 @@
 using System.Linq;
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.UI;
-using DRAVEVIOInternal.GUISupport;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.UI;
+using ABBInternal.GUISupport;
 
 namespace RobotStudio.UI.DataRecorder
 {
@@ -69,17 +69,17 @@ namespace RobotStudio.UI.DataRecorder
 
 		private void ValidChanged()
 		{
-			// Data types other than Binary, Analog and StringEvent keep the current image; only
+			// Data types other than SignalBoolean, SignalNumber and SignalText keep the current image; only
 			// the tooltip changes.
 			switch (DataType)
 			{
-				case SignalDataType.Binary:
+				case SignalDataType.SignalBoolean:
 					Image = TreeImageHelper.GetImage("SignalDigital", IsValid ? TreeImageOverlay.Normal : TreeImageOverlay.Gray);
 					break;
-				case SignalDataType.Analog:
+				case SignalDataType.SignalNumber:
 					Image = TreeImageHelper.GetImage("SignalAnalog", IsValid ? TreeImageOverlay.Normal : TreeImageOverlay.Gray);
 					break;
-				case SignalDataType.StringEvent:
+				case SignalDataType.SignalText:
 					Image = TreeImageHelper.GetImage("EventMessage", IsValid ? TreeImageOverlay.Normal : TreeImageOverlay.Gray);
 					break;
 			}
