@@ -332,20 +332,6 @@ namespace RobotStudio.UI.DataRecorder
             }
 
             try {
-                SqlCeTransaction trans = _connection.BeginTransaction();
-
-                // NumberLogItems is written before the writer thread is told to stop, so items
-                // written during the final drain are not counted in the stored row. The zero check
-                // below does see them.
-                using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE Session SET SessionEnd=@sessionEnd, NumberLogItems=@numberLogItems, Duration=@duration WHERE SessionId=@sessionId", _connection, trans)) {
-                    sqlCmd.Parameters.Add("sessionEnd", DateTime.UtcNow);
-                    sqlCmd.Parameters.Add("sessionId", _curSession);
-                    sqlCmd.Parameters.Add("numberLogItems", _numberLogItems);
-                    sqlCmd.Parameters.Add("duration", duration);
-                    sqlCmd.ExecuteNonQuery();
-                    trans.Commit(CommitMode.Immediate);
-                }
-
                 // Signals the writer to drain the queue one last time and exit; see
                 // LogWriterThread.
                 _sessionClosedEvent.Set();
@@ -360,6 +346,19 @@ namespace RobotStudio.UI.DataRecorder
                     LogData dummy;
                     while (_queuedLogData.TryDequeue(out dummy)) {
                     }
+                }
+
+                SqlCeTransaction trans = _connection.BeginTransaction();
+
+                // NumberLogItems is written after the writer thread has drained the queue, so the
+                // stored row counts every item written, as the zero check below does.
+                using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE Session SET SessionEnd=@sessionEnd, NumberLogItems=@numberLogItems, Duration=@duration WHERE SessionId=@sessionId", _connection, trans)) {
+                    sqlCmd.Parameters.Add("sessionEnd", DateTime.UtcNow);
+                    sqlCmd.Parameters.Add("sessionId", _curSession);
+                    sqlCmd.Parameters.Add("numberLogItems", _numberLogItems);
+                    sqlCmd.Parameters.Add("duration", duration);
+                    sqlCmd.ExecuteNonQuery();
+                    trans.Commit(CommitMode.Immediate);
                 }
 
                 if (SessionEnded != null) {
