@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
 using RobotStudio.UI.DataRecorder;
 
@@ -58,6 +59,19 @@ class Recording : IDisposable
 	public int RecordSample()
 	{
 		return Record(2.0, 0.1, Analog, 0.5, 0.2, Digital, true, 1.2345, Event, "10002|Started|x", 1.5, Analog, 1.0, 1.6, Digital, false);
+	}
+
+	/// <summary>
+	/// Shows the Signal Recordings window of the sink in form and returns its list.
+	/// </summary>
+	public ListView ShowWindow(Form form)
+	{
+		Application.EnableVisualStyles();
+		var window = new SignalRecordingsWindow(Sink);
+		form.Controls.Add(window.Control);
+		form.Show();
+		Application.DoEvents();
+		return window.Control.Controls.OfType<ListView>().Single();
 	}
 
 	public void Dispose()

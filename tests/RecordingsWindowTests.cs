@@ -13,19 +13,7 @@ public class RecordingsWindowTests : IDisposable
 
 	ListView Open()
 	{
-		Application.EnableVisualStyles();
-		var window = new SignalRecordingsWindow(_recording.Sink);
-		Assert.Equal("Signal Recordings", window.Caption);
-		_form.Controls.Add(window.Control);
-		_form.Show();
-		Application.DoEvents();
-		_list = window.Control.Controls.OfType<ListView>().Single();
-		return _list;
-	}
-
-	string[] Row(int index)
-	{
-		return _list.Items[index].SubItems.Cast<ListViewItem.ListViewSubItem>().Take(3).Select(s => s.Text).ToArray();
+		return _list = _recording.ShowWindow(_form);
 	}
 
 	void Key(Keys key)

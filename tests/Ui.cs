@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Drives WinForms controls as a user would: protected event raisers, and modal dialogs answered by
 /// a timer while they are shown.
@@ -15,9 +17,9 @@ static class Ui
 	}
 
 	/// <summary>
-	/// The next modal form that opens is passed to answer.
+	/// The next modal form that opens is passed to answer, until the returned timer is stopped.
 	/// </summary>
-	public static void OnDialog(Action<Form> answer)
+	public static Timer OnDialog(Action<Form> answer)
 	{
 		var open = Application.OpenForms.Cast<Form>().ToList();
 		var timer = new Timer { Interval = 50 };
@@ -30,6 +32,7 @@ static class Ui
 			answer(dialog);
 		};
 		timer.Start();
+		return timer;
 	}
 
 	public static void Click(Form dialog, string text)
