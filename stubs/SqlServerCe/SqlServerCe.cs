@@ -95,6 +95,7 @@ namespace System.Data.SqlServerCe
 		public override void Open()
 		{
 			Inner.Open();
+			// Like Flush Interval, a commit doesn't wait for the disk.
 			using (var command = Inner.CreateCommand())
 			{
 				command.CommandText = "PRAGMA foreign_keys = ON; PRAGMA synchronous = OFF";
