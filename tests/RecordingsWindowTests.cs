@@ -43,6 +43,7 @@ public class RecordingsWindowTests : IDisposable
 		}
 		var list = Open();
 
+		Assert.Equal(DockStyle.Fill, list.Dock);
 		Assert.Equal(2, list.Items.Count);
 		var item = list.Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == "1");
 		Assert.Equal(_recording.Sink.DBStuff.GetSession(today).Name, item.Text);
