@@ -11,7 +11,6 @@ using Xunit;
 public class ExportTests : IDisposable
 {
 	readonly Recording _recording = new Recording();
-	readonly Form _form = new Form();
 	readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 	ListView _list;
 	int _first, _second;
@@ -22,12 +21,11 @@ public class ExportTests : IDisposable
 		_second = _recording.Record(1.0, 0.25, Recording.Analog, -1.0);
 		_recording.Sink.DBStuff.SetSessionName(_first, "Run A");
 		_recording.Sink.DBStuff.SetSessionName(_second, "Run B");
-		_list = _recording.ShowWindow(_form);
+		_list = _recording.ShowWindow();
 	}
 
 	public void Dispose()
 	{
-		_form.Dispose();
 		_recording.Dispose();
 	}
 

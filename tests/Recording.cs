@@ -18,6 +18,7 @@ class Recording : IDisposable
 	public readonly string File = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sdf");
 	public readonly DataRecorderBase Recorder = new DataRecorderBase();
 	public DataRecorderDBSink Sink;
+	readonly Form _form = new Form();
 
 	public Recording()
 	{
@@ -62,20 +63,21 @@ class Recording : IDisposable
 	}
 
 	/// <summary>
-	/// Shows the Signal Recordings window of the sink in form and returns its list.
+	/// Shows the Signal Recordings window of the sink in a form and returns its list.
 	/// </summary>
-	public ListView ShowWindow(Form form)
+	public ListView ShowWindow()
 	{
 		Application.EnableVisualStyles();
 		var window = new SignalRecordingsWindow(Sink);
-		form.Controls.Add(window.Control);
-		form.Show();
+		_form.Controls.Add(window.Control);
+		_form.Show();
 		Application.DoEvents();
 		return window.Control.Controls.OfType<ListView>().Single();
 	}
 
 	public void Dispose()
 	{
+		_form.Dispose();
 		Sink.Dispose();
 	}
 }

@@ -8,12 +8,11 @@ using Xunit;
 public class RecordingsWindowTests : IDisposable
 {
 	readonly Recording _recording = new Recording();
-	readonly Form _form = new Form();
 	ListView _list;
 
 	ListView Open()
 	{
-		return _list = _recording.ShowWindow(_form);
+		return _list = _recording.ShowWindow();
 	}
 
 	void Key(Keys key)
@@ -24,7 +23,6 @@ public class RecordingsWindowTests : IDisposable
 
 	public void Dispose()
 	{
-		_form.Dispose();
 		_recording.Dispose();
 	}
 
@@ -53,7 +51,7 @@ public class RecordingsWindowTests : IDisposable
 		Assert.Equal("Today", item.Group.Header);
 		Assert.Equal("History", list.Items.Cast<ListViewItem>().Single(i => i != item).Group.Header);
 
-		var viewBy = _form.Controls[0].Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripSplitButton>().Single();
+		var viewBy = list.Parent.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripSplitButton>().Single();
 		viewBy.PerformButtonClick();
 		Assert.Equal("No grouping", viewBy.Text);
 		Assert.Empty(list.Groups);
