@@ -283,6 +283,7 @@ namespace RobotStudio.UI.DataRecorder
 				case "Brush":
 				case "Scale":
 				case "Bias":
+				case "Axis":
 					Rebuild();
 					break;
 			}
