@@ -31,7 +31,8 @@ namespace ABB.Robotics.RobotStudio.Environment
 	}
 
 	/// <summary>
-	/// A shell window shows its Control in a form of its own while Visible.
+	/// A shell window shows its Control in a form of its own while Visible; once its form is closed
+	/// the shell forgets it.
 	/// </summary>
 	public abstract class Window
 	{
@@ -58,7 +59,7 @@ namespace ABB.Robotics.RobotStudio.Environment
 					_form = new Form { Text = Caption, Width = 500, Height = 400 };
 					Control.Dock = DockStyle.Fill;
 					_form.Controls.Add(Control);
-					_form.FormClosed += (s, e) => { _form = null; Closed?.Invoke(this, EventArgs.Empty); };
+					_form.FormClosed += (s, e) => { _form = null; UIEnvironment.Windows.Remove(this); Closed?.Invoke(this, EventArgs.Empty); };
 				}
 				if (_form != null)
 					_form.Visible = value;
