@@ -51,6 +51,9 @@ namespace ABB.Robotics.RobotStudio.UI
 		{
 			item.Parent = _owner;
 			base.InsertItem(index, item);
+			var checkedItem = item as WpfCheckedTreeNode;
+			if (checkedItem != null)
+				checkedItem.UpdateParentState();
 		}
 
 		protected override void RemoveItem(int index)
@@ -186,8 +189,17 @@ namespace ABB.Robotics.RobotStudio.UI
 				foreach (var child in Children.OfType<WpfCheckedTreeNode>())
 					child.SetCheckState(value, true, false);
 			}
+			if (updateParent)
+				UpdateParentState();
+		}
+
+		/// <summary>
+		/// The parent's state follows its children: also when a child is added.
+		/// </summary>
+		internal void UpdateParentState()
+		{
 			var parent = Parent as WpfCheckedTreeNode;
-			if (updateParent && parent != null)
+			if (parent != null)
 			{
 				var states = parent.Children.OfType<WpfCheckedTreeNode>().Select(c => c.IsChecked).Distinct().ToList();
 				parent.SetCheckState(states.Count == 1 ? states[0] : null, false, true);
