@@ -38,13 +38,13 @@ namespace ABB.Robotics.RobotStudio.UI
 		public bool DisplayLeafsLast { get; set; }
 
 		/// <summary>
-		/// Removes the child whose Tag equals tag.
+		/// Removes the node passed in, or else the child whose Tag equals tag.
 		/// </summary>
 		public void Remove(object tag)
 		{
-			var node = this.FirstOrDefault(n => Equals(n.Tag, tag));
+			var node = tag as WpfTreeNode ?? this.FirstOrDefault(n => Equals(n.Tag, tag));
 			if (node != null)
-				Remove(node);
+				base.Remove(node);
 		}
 
 		protected override void InsertItem(int index, WpfTreeNode item)
