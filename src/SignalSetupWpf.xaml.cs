@@ -626,6 +626,12 @@ namespace RobotStudio.UI.DataRecorder
 				return true;
 			}
 
+			// A signal already in the sink is not being added, so the cap doesn't apply to it.
+			if (SelectedSink.Signals.Contains(signalNode.Id))
+			{
+				return true;
+			}
+
 			// The cap counts motion, joint and I/O signals already in the sink plus every node
 			// queued in _pendingSignals, whatever its type or check state. With 11 such signals in
 			// the sink and one pending check, 11 + 1 is not below 12, so a second check in the
