@@ -58,6 +58,12 @@ namespace RobotStudio.UI.DataRecorder
                     this._axis = value;
                     this.RaisePropertyChanged("Axis");
                     this.Owner.UpdateLeftRightSignals();
+                    // A watermark keeps the axis it was built with, so it is rebuilt on the new one.
+                    if (_showWaterMark)
+                    {
+                        RemoveWatermarks();
+                        ShowWaterMarks();
+                    }
                 }
             }
         }
@@ -183,9 +189,10 @@ namespace RobotStudio.UI.DataRecorder
 
         private void ShowWaterMarks()
         {
-            // Watermarks are not transient. They use the axis current at this moment.
-            _minGuide = new VmHorizontalGuideLine(Owner, Axis, MinMax.From, false, Brush);
-            _maxGuide = new VmHorizontalGuideLine(Owner, Axis, MinMax.To, false, Brush);
+            // Watermarks are not transient. They use the axis current at this moment, in the
+            // active measuring unit as the curve is drawn.
+            _minGuide = new VmHorizontalGuideLine(Owner, Axis, _quantity.ActiveMeasuringUnit.ConvertFromSI(MinMax.From), false, Brush);
+            _maxGuide = new VmHorizontalGuideLine(Owner, Axis, _quantity.ActiveMeasuringUnit.ConvertFromSI(MinMax.To), false, Brush);
             Owner.HorizontalGuideLines.Add(_minGuide);
             Owner.HorizontalGuideLines.Add(_maxGuide);
         }
