@@ -15,6 +15,19 @@ namespace RobotStudio.UI.DataRecorder
             this.SnapsToDevicePixels = true;
         }
 
+        /// <summary>
+        /// The range of the guide line's axis: a change draws the line again at its new row.
+        /// </summary>
+        public static readonly DependencyProperty RangeProperty = DependencyProperty.Register(
+            "Range", typeof(VmRange), typeof(HorizontalGuideLine),
+            new UIPropertyMetadata((d, e) => ((HorizontalGuideLine)d).InvalidateVisual()));
+
+        public VmRange Range
+        {
+            get { return (VmRange)GetValue(RangeProperty); }
+            set { SetValue(RangeProperty, value); }
+        }
+
         protected override void OnRender(DrawingContext dc)
         {
             VmHorizontalGuideLine guideline = this.DataContext as VmHorizontalGuideLine;
