@@ -434,6 +434,11 @@ namespace RobotStudio.UI.DataRecorder
             trans = _connection.BeginTransaction();
 
             foreach (var signal in signals) {
+                // A signal that is still enabled keeps its open interval and gets no second one.
+                if (_signalEnabledMap.ContainsKey(signal.Id)) {
+                    continue;
+                }
+
                 try {
                     int signalEnabledId;
 
@@ -453,8 +458,6 @@ namespace RobotStudio.UI.DataRecorder
                         signalEnabledId = Convert.ToInt32(sqlCmd.ExecuteScalar());
                     }
 
-                    // Dictionary.Add throws if the signal is already enabled without having been
-                    // disabled. That throw rolls back the whole second transaction.
                     _signalEnabledMap.Add(signal.Id, signalEnabledId);
                 } catch {
                     try {

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using ABB.Robotics.RobotStudio;
+using RobotStudio.UI.DataRecorder;
 using Xunit;
 
 public class RecordingTests
@@ -88,6 +91,27 @@ public class RecordingTests
 			Assert.True(r.Sink.DBStuff.GetBitLogItems(id).Single().Value);
 			Assert.Equal(2.5f, r.Sink.DBStuff.GetNumberLogItems(id).Single().Value);
 			Assert.Equal("42", r.Sink.DBStuff.GetStringLogItems(id).Single().Value);
+		}
+	}
+
+	[Fact]
+	public void ABatchWithASignalStillEnabledOpensTheOthers()
+	{
+		using (var r = new Recording())
+		{
+			var added = Recording.Signal(@"Station\R1\Joint2", SignalDataType.SignalNumber, BuiltinQuantity.Angle, "JointSignal");
+			r.Recorder.Start();
+			r.Sink.Signals.Add(added);
+			// As the host's recorder does when a signal joins a running recording.
+			typeof(DataRecorderDBSink).GetMethod("OnSignalsEnabled", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(r.Sink, new object[] { 0.5, new[] { added, Recording.Analog } });
+			r.Recorder.Write(0.6, added.Id, 1.0);
+			r.Recorder.Stop(2.0);
+			int id = r.Sink.DBStuff.GetSessions().Single().SessionId;
+			var signals = r.Sink.DBStuff.GetSignals(id);
+			var intervals = r.Sink.DBStuff.GetSignalEnabledList(id);
+			Assert.Equal((0.5, 2.0), intervals.Where(e => e.SignalId == signals.Single(s => s.Id == added.Id).SignalId).Select(e => (e.Start, e.End)).Single());
+			Assert.Equal((0.0, 2.0), intervals.Where(e => e.SignalId == signals.Single(s => s.Id == Recording.Analog.Id).SignalId).Select(e => (e.Start, e.End)).Single());
 		}
 	}
 
