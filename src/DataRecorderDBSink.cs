@@ -65,6 +65,10 @@ namespace RobotStudio.UI.DataRecorder
 
         private Thread _writerThread;
 
+        // The connection is not thread-safe: the writer thread and the callers' threads take this
+        // lock for every use of it.
+        private object _connectionLock = new object();
+
         private int _numberLogItems;
 
         /// <summary>
@@ -348,17 +352,19 @@ namespace RobotStudio.UI.DataRecorder
                     }
                 }
 
-                SqlCeTransaction trans = _connection.BeginTransaction();
+                lock (_connectionLock) {
+                    SqlCeTransaction trans = _connection.BeginTransaction();
 
-                // NumberLogItems is written after the writer thread has drained the queue, so the
-                // stored row counts every item written, as the zero check below does.
-                using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE Session SET SessionEnd=@sessionEnd, NumberLogItems=@numberLogItems, Duration=@duration WHERE SessionId=@sessionId", _connection, trans)) {
-                    sqlCmd.Parameters.Add("sessionEnd", DateTime.UtcNow);
-                    sqlCmd.Parameters.Add("sessionId", _curSession);
-                    sqlCmd.Parameters.Add("numberLogItems", _numberLogItems);
-                    sqlCmd.Parameters.Add("duration", duration);
-                    sqlCmd.ExecuteNonQuery();
-                    trans.Commit(CommitMode.Immediate);
+                    // NumberLogItems is written after the writer thread has drained the queue, so the
+                    // stored row counts every item written, as the zero check below does.
+                    using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE Session SET SessionEnd=@sessionEnd, NumberLogItems=@numberLogItems, Duration=@duration WHERE SessionId=@sessionId", _connection, trans)) {
+                        sqlCmd.Parameters.Add("sessionEnd", DateTime.UtcNow);
+                        sqlCmd.Parameters.Add("sessionId", _curSession);
+                        sqlCmd.Parameters.Add("numberLogItems", _numberLogItems);
+                        sqlCmd.Parameters.Add("duration", duration);
+                        sqlCmd.ExecuteNonQuery();
+                        trans.Commit(CommitMode.Immediate);
+                    }
                 }
 
                 if (SessionEnded != null) {
@@ -392,82 +398,84 @@ namespace RobotStudio.UI.DataRecorder
                 return;
             }
 
-            SqlCeTransaction trans = _connection.BeginTransaction();
+            lock (_connectionLock) {
+                SqlCeTransaction trans = _connection.BeginTransaction();
 
-            foreach (var signal in signals) {
-                int signalId = 0;
+                foreach (var signal in signals) {
+                    int signalId = 0;
 
-                // _signalMap is cleared only in OnStart, so a signal gets one Signal row per
-                // session however often it is re-enabled.
-                if (!_signalMap.TryGetValue(signal.Id, out signalId)) {
+                    // _signalMap is cleared only in OnStart, so a signal gets one Signal row per
+                    // session however often it is re-enabled.
+                    if (!_signalMap.TryGetValue(signal.Id, out signalId)) {
+                        try {
+                            using (SqlCeCommand sqlCmd = new SqlCeCommand("INSERT INTO Signal (Id, SignalDataType, SignalInterpolationType, Quantity, SignalDisplayPath, SessionId, Tag) VALUES (@Id, @signalDataType, @signalInterpolationType, @quantity, @signalDisplayPath, @sessionId, @tag)", _connection, trans)) {
+                                sqlCmd.CommandType = CommandType.Text;
+                                sqlCmd.Parameters.Add("Id", signal.Id);
+                                sqlCmd.Parameters.Add("signalDisplayPath", signal.DisplayPath);
+                                sqlCmd.Parameters.Add("signalDataType", signal.Info.DataType);
+                                sqlCmd.Parameters.Add("signalInterpolationType", signal.Info.InterpolationType);
+                                sqlCmd.Parameters.Add("quantity", signal.Info.Quantity);
+                                sqlCmd.Parameters.Add("sessionId", _curSession);
+                                sqlCmd.Parameters.Add("tag", signal.Info.Tag);
+                                sqlCmd.ExecuteNonQuery();
+                            }
+
+                            using (SqlCeCommand sqlCmd = new SqlCeCommand("SELECT @@IDENTITY AS [IDENTITY]", _connection, trans)) {
+                                signalId = Convert.ToInt32(sqlCmd.ExecuteScalar());
+                            }
+
+                            _signalMap.Add(signal.Id, signalId);
+                        } catch {
+                            try {
+                                trans.Rollback();
+                            } catch { }
+                            // On failure, everything in the current batch is rolled back. Ids already
+                            // added to _signalMap in this loop then point to rows that were never
+                            // committed.
+                            return;
+                        }
+                    }
+                }
+                trans.Commit(CommitMode.Immediate);
+
+                trans = _connection.BeginTransaction();
+
+                foreach (var signal in signals) {
+                    // A signal that is still enabled keeps its open interval and gets no second one.
+                    if (_signalEnabledMap.ContainsKey(signal.Id)) {
+                        continue;
+                    }
+
                     try {
-                        using (SqlCeCommand sqlCmd = new SqlCeCommand("INSERT INTO Signal (Id, SignalDataType, SignalInterpolationType, Quantity, SignalDisplayPath, SessionId, Tag) VALUES (@Id, @signalDataType, @signalInterpolationType, @quantity, @signalDisplayPath, @sessionId, @tag)", _connection, trans)) {
+                        int signalEnabledId;
+
+                        using (SqlCeCommand sqlCmd = new SqlCeCommand("INSERT INTO SignalEnabled (SignalId, SignalEnabledStart, SignalEnabledEnd) VALUES (@signalId, @signalEnabledStart, @signalEnabledEnd)", _connection, trans)) {
                             sqlCmd.CommandType = CommandType.Text;
-                            sqlCmd.Parameters.Add("Id", signal.Id);
-                            sqlCmd.Parameters.Add("signalDisplayPath", signal.DisplayPath);
-                            sqlCmd.Parameters.Add("signalDataType", signal.Info.DataType);
-                            sqlCmd.Parameters.Add("signalInterpolationType", signal.Info.InterpolationType);
-                            sqlCmd.Parameters.Add("quantity", signal.Info.Quantity);
-                            sqlCmd.Parameters.Add("sessionId", _curSession);
-                            sqlCmd.Parameters.Add("tag", signal.Info.Tag);
+                            sqlCmd.Parameters.Add("signalId", _signalMap[signal.Id]);
+                            sqlCmd.Parameters.Add("signalEnabledStart", time);
+                            // -1 marks an interval that is still open; OnSignalsDisabled overwrites it
+                            // with the real end time.
+                            sqlCmd.Parameters.Add("signalEnabledEnd", -1);
                             sqlCmd.ExecuteNonQuery();
                         }
 
+                        signalEnabledId = 0;
+
                         using (SqlCeCommand sqlCmd = new SqlCeCommand("SELECT @@IDENTITY AS [IDENTITY]", _connection, trans)) {
-                            signalId = Convert.ToInt32(sqlCmd.ExecuteScalar());
+                            signalEnabledId = Convert.ToInt32(sqlCmd.ExecuteScalar());
                         }
 
-                        _signalMap.Add(signal.Id, signalId);
+                        _signalEnabledMap.Add(signal.Id, signalEnabledId);
                     } catch {
                         try {
                             trans.Rollback();
                         } catch { }
-                        // On failure, everything in the current batch is rolled back. Ids already
-                        // added to _signalMap in this loop then point to rows that were never
-                        // committed.
                         return;
                     }
                 }
+
+                trans.Commit(CommitMode.Immediate);
             }
-            trans.Commit(CommitMode.Immediate);
-
-            trans = _connection.BeginTransaction();
-
-            foreach (var signal in signals) {
-                // A signal that is still enabled keeps its open interval and gets no second one.
-                if (_signalEnabledMap.ContainsKey(signal.Id)) {
-                    continue;
-                }
-
-                try {
-                    int signalEnabledId;
-
-                    using (SqlCeCommand sqlCmd = new SqlCeCommand("INSERT INTO SignalEnabled (SignalId, SignalEnabledStart, SignalEnabledEnd) VALUES (@signalId, @signalEnabledStart, @signalEnabledEnd)", _connection, trans)) {
-                        sqlCmd.CommandType = CommandType.Text;
-                        sqlCmd.Parameters.Add("signalId", _signalMap[signal.Id]);
-                        sqlCmd.Parameters.Add("signalEnabledStart", time);
-                        // -1 marks an interval that is still open; OnSignalsDisabled overwrites it
-                        // with the real end time.
-                        sqlCmd.Parameters.Add("signalEnabledEnd", -1);
-                        sqlCmd.ExecuteNonQuery();
-                    }
-
-                    signalEnabledId = 0;
-
-                    using (SqlCeCommand sqlCmd = new SqlCeCommand("SELECT @@IDENTITY AS [IDENTITY]", _connection, trans)) {
-                        signalEnabledId = Convert.ToInt32(sqlCmd.ExecuteScalar());
-                    }
-
-                    _signalEnabledMap.Add(signal.Id, signalEnabledId);
-                } catch {
-                    try {
-                        trans.Rollback();
-                    } catch { }
-                    return;
-                }
-            }
-
-            trans.Commit(CommitMode.Immediate);
         }
 
         /// <summary>
@@ -478,24 +486,26 @@ namespace RobotStudio.UI.DataRecorder
                 return;
             }
 
-            SqlCeTransaction trans = _connection.BeginTransaction();
+            lock (_connectionLock) {
+                SqlCeTransaction trans = _connection.BeginTransaction();
 
-            foreach (var signal in signals) {
-                int signalEnabledId = 0;
-                // Signals with no open interval are skipped, so disabling twice or disabling an
-                // unknown signal has no effect.
-                if (_signalEnabledMap.TryGetValue(signal.Id, out signalEnabledId)) {
-                    using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE SignalEnabled SET SignalEnabledEnd=@signalEnabledEnd WHERE SignalEnabledId=@signalEnabledId", _connection, trans)) {
-                        sqlCmd.Parameters.Add("signalEnabledEnd", time);
-                        sqlCmd.Parameters.Add("signalEnabledId", signalEnabledId);
-                        sqlCmd.ExecuteNonQuery();
+                foreach (var signal in signals) {
+                    int signalEnabledId = 0;
+                    // Signals with no open interval are skipped, so disabling twice or disabling an
+                    // unknown signal has no effect.
+                    if (_signalEnabledMap.TryGetValue(signal.Id, out signalEnabledId)) {
+                        using (SqlCeCommand sqlCmd = new SqlCeCommand("UPDATE SignalEnabled SET SignalEnabledEnd=@signalEnabledEnd WHERE SignalEnabledId=@signalEnabledId", _connection, trans)) {
+                            sqlCmd.Parameters.Add("signalEnabledEnd", time);
+                            sqlCmd.Parameters.Add("signalEnabledId", signalEnabledId);
+                            sqlCmd.ExecuteNonQuery();
+                        }
+
+                        _signalEnabledMap.Remove(signal.Id);
                     }
-
-                    _signalEnabledMap.Remove(signal.Id);
                 }
-            }
 
-            trans.Commit(CommitMode.Immediate);
+                trans.Commit(CommitMode.Immediate);
+            }
         }
 
         /// <summary>
@@ -506,9 +516,13 @@ namespace RobotStudio.UI.DataRecorder
             // This catches items enqueued between the last poll and the stop.
             try {
                 while (!_sessionClosedEvent.WaitOne(200)) {
+                    lock (_connectionLock) {
+                        WriteQueuedData();
+                    }
+                }
+                lock (_connectionLock) {
                     WriteQueuedData();
                 }
-                WriteQueuedData();
             }
             catch (Exception ex) {
                 ApplicationLogger.LogException(ex);
@@ -1020,9 +1034,11 @@ namespace RobotStudio.UI.DataRecorder
             /// Gets a list of sessions in this database.
             /// </summary>
             public ReadOnlyCollection<Session> GetSessions() {
-                // Reads all sessions into an array, so the result does not change when the
-                // database changes afterwards.
-                return new ReadOnlyCollection<Session>(_ctxt.GetTable<Session>().Select(s => s).ToArray());
+                lock (_dbSink._connectionLock) {
+                    // Reads all sessions into an array, so the result does not change when the
+                    // database changes afterwards.
+                    return new ReadOnlyCollection<Session>(_ctxt.GetTable<Session>().Select(s => s).ToArray());
+                }
             }
 
             /// <summary>
@@ -1039,12 +1055,14 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="sessionId">ID of the session.</param>
             public ReadOnlyCollection<LogItemNumber> GetNumberLogItems(int sessionId) {
-                return new ReadOnlyCollection<LogItemNumber>(
-                        (from i in _ctxt.GetTable<LogItemNumber>()
-                        join s in _ctxt.GetTable<Signal>()
-                                on i.SignalId equals s.SignalId
-                            where s.SessionId == sessionId
-                            select i).ToArray());
+                lock (_dbSink._connectionLock) {
+                    return new ReadOnlyCollection<LogItemNumber>(
+                            (from i in _ctxt.GetTable<LogItemNumber>()
+                            join s in _ctxt.GetTable<Signal>()
+                                    on i.SignalId equals s.SignalId
+                                where s.SessionId == sessionId
+                                select i).ToArray());
+                }
             }
 
             /// <summary>
@@ -1052,12 +1070,14 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="sessionId">ID of the session.</param>
             public ReadOnlyCollection<LogItemBit> GetBitLogItems(int sessionId) {
-                return new ReadOnlyCollection<LogItemBit>(
-                        (from i in _ctxt.GetTable<LogItemBit>()
-                        join s in _ctxt.GetTable<Signal>()
-                                on i.SignalId equals s.SignalId
-                            where s.SessionId == sessionId
-                            select i).ToArray());
+                lock (_dbSink._connectionLock) {
+                    return new ReadOnlyCollection<LogItemBit>(
+                            (from i in _ctxt.GetTable<LogItemBit>()
+                            join s in _ctxt.GetTable<Signal>()
+                                    on i.SignalId equals s.SignalId
+                                where s.SessionId == sessionId
+                                select i).ToArray());
+                }
             }
 
             /// <summary>
@@ -1065,12 +1085,14 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="sessionId">ID of the session.</param>
             public ReadOnlyCollection<LogItemString> GetStringLogItems(int sessionId) {
-                return new ReadOnlyCollection<LogItemString>(
-                        (from i in _ctxt.GetTable<LogItemString>()
-                        join s in _ctxt.GetTable<Signal>()
-                                on i.SignalId equals s.SignalId
-                            where s.SessionId == sessionId
-                            select i).ToArray());
+                lock (_dbSink._connectionLock) {
+                    return new ReadOnlyCollection<LogItemString>(
+                            (from i in _ctxt.GetTable<LogItemString>()
+                            join s in _ctxt.GetTable<Signal>()
+                                    on i.SignalId equals s.SignalId
+                                where s.SessionId == sessionId
+                                select i).ToArray());
+                }
             }
 
             /// <summary>
@@ -1078,7 +1100,9 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             public ReadOnlyCollection<LogItemNumber> GetNumberLogItemsBySignal(int signalId)
             {
-                return _ctxt.GetTable<LogItemNumber>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                lock (_dbSink._connectionLock) {
+                    return _ctxt.GetTable<LogItemNumber>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                }
             }
 
             /// <summary>
@@ -1086,7 +1110,9 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             public ReadOnlyCollection<LogItemBit> GetBitLogItemsBySignal(int signalId)
             {
-                return _ctxt.GetTable<LogItemBit>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                lock (_dbSink._connectionLock) {
+                    return _ctxt.GetTable<LogItemBit>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                }
             }
 
             /// <summary>
@@ -1094,7 +1120,9 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             public ReadOnlyCollection<LogItemString> GetStringLogItemsBySignal(int signalId)
             {
-                return _ctxt.GetTable<LogItemString>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                lock (_dbSink._connectionLock) {
+                    return _ctxt.GetTable<LogItemString>().Where(i => i.SignalId == signalId).ToList().AsReadOnly();
+                }
             }
 
             /// <summary>
@@ -1115,7 +1143,9 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="sessionId">ID of the session.</param>
             public ReadOnlyCollection<Signal> GetSignals(int sessionId) {
-                return new ReadOnlyCollection<Signal>(_ctxt.GetTable<Signal>().Where(s => s.SessionId == sessionId).ToArray());
+                lock (_dbSink._connectionLock) {
+                    return new ReadOnlyCollection<Signal>(_ctxt.GetTable<Signal>().Where(s => s.SessionId == sessionId).ToArray());
+                }
             }
 
             /// <summary>
@@ -1123,12 +1153,14 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="signalId">The signal ID.</param>
             public string GetSignalId(int signalId) {
-                var signal = _ctxt.GetTable<Signal>().FirstOrDefault(s => s.SignalId == signalId);
-                if (signal == null) {
-                    return string.Empty;
-                }
+                lock (_dbSink._connectionLock) {
+                    var signal = _ctxt.GetTable<Signal>().FirstOrDefault(s => s.SignalId == signalId);
+                    if (signal == null) {
+                        return string.Empty;
+                    }
 
-                return signal.Id;
+                    return signal.Id;
+                }
             }
 
             /// <summary>
@@ -1136,12 +1168,14 @@ namespace RobotStudio.UI.DataRecorder
             /// </summary>
             /// <param name="sessionId">ID of the session.</param>
             public ReadOnlyCollection<SignalEnabled> GetSignalEnabledList(int sessionId) {
-                return new ReadOnlyCollection<SignalEnabled>(
-                        (from i in _ctxt.GetTable<SignalEnabled>()
-                        join s in _ctxt.GetTable<Signal>()
-                                on i.SignalId equals s.SignalId
-                            where s.SessionId == sessionId
-                            select i).ToArray());
+                lock (_dbSink._connectionLock) {
+                    return new ReadOnlyCollection<SignalEnabled>(
+                            (from i in _ctxt.GetTable<SignalEnabled>()
+                            join s in _ctxt.GetTable<Signal>()
+                                    on i.SignalId equals s.SignalId
+                                where s.SessionId == sessionId
+                                select i).ToArray());
+                }
             }
 
             /// <summary>
@@ -1169,9 +1203,11 @@ namespace RobotStudio.UI.DataRecorder
                 string oldName = session.Name;
 
                 bool success = false;
-                try {
-                    success = _ctxt.ExecuteCommand("UPDATE Session SET SessionName = {0} WHERE SessionId = {1}", sessionName, sessionId) == 1;
-                } catch { }
+                lock (_dbSink._connectionLock) {
+                    try {
+                        success = _ctxt.ExecuteCommand("UPDATE Session SET SessionName = {0} WHERE SessionId = {1}", sessionName, sessionId) == 1;
+                    } catch { }
+                }
 
                 if (success && _dbSink != null && _dbSink.SessionNameChanged != null) {
                     // The sender is the re-read Session holding the new name, not the sink.
@@ -1193,10 +1229,12 @@ namespace RobotStudio.UI.DataRecorder
                 }
 
                 bool success = false;
-                try {
-                    success = _ctxt.ExecuteCommand("DELETE FROM Session WHERE SessionId = {0}", sessionId) == 1;
-                    _dbSink.NumberSessions = GetSessions().Count; 
-                } catch { }
+                lock (_dbSink._connectionLock) {
+                    try {
+                        success = _ctxt.ExecuteCommand("DELETE FROM Session WHERE SessionId = {0}", sessionId) == 1;
+                        _dbSink.NumberSessions = GetSessions().Count; 
+                    } catch { }
+                }
 
                 if (sendEvent && success && _dbSink != null && _dbSink.SessionRemoved != null) {
                     // The sender is the DataRecorder, and the event args carry the Session as read
@@ -1214,14 +1252,16 @@ namespace RobotStudio.UI.DataRecorder
             /// <param name="oldValue">Old signal id.</param>
             /// <param name="newValue">New signal id.</param>
             public void UpdateValue(string oldValue, string newValue) {
-                // Matches on any substring, so every occurrence of oldValue in each matching Id is
-                // replaced. For example, "a" to "b" turns "a.ab" into "b.bb".
-                var oldSignals = _ctxt.GetTable<Signal>().Where(signal => signal.Id.Contains(oldValue)).ToArray();
+                lock (_dbSink._connectionLock) {
+                    // Matches on any substring, so every occurrence of oldValue in each matching Id is
+                    // replaced. For example, "a" to "b" turns "a.ab" into "b.bb".
+                    var oldSignals = _ctxt.GetTable<Signal>().Where(signal => signal.Id.Contains(oldValue)).ToArray();
 
-                int rows = 0;
-                foreach (var signal in oldSignals) {
-                    string newId = signal.Id.Replace(oldValue, newValue);
-                    rows += _ctxt.ExecuteCommand("UPDATE Signal SET Id = {0} WHERE SignalId = {1}", newId, signal.SignalId);
+                    int rows = 0;
+                    foreach (var signal in oldSignals) {
+                        string newId = signal.Id.Replace(oldValue, newValue);
+                        rows += _ctxt.ExecuteCommand("UPDATE Signal SET Id = {0} WHERE SignalId = {1}", newId, signal.SignalId);
+                    }
                 }
             }
 
@@ -1229,27 +1269,29 @@ namespace RobotStudio.UI.DataRecorder
             /// Compactifies database.
             /// </summary>
             public void CompactDB() {
-                // Compacting needs the file closed. It is skipped while the connection is
-                // connecting, executing or fetching, and the original open state is restored
-                // afterwards.
-                ConnectionState state = _ctxt.Connection.State;
-                if (state != ConnectionState.Open && state != ConnectionState.Closed) {
-                    return;
-                }
-                try
-                {
-                    if (state != ConnectionState.Closed) _ctxt.Connection.Close();
-                    using (SqlCeEngine engine = new SqlCeEngine(_ctxt.Connection.ConnectionString))
-                    {
-                        // Passing null compacts in place using the connection's own string, so the
-                        // password is kept.
-                        engine.Compact(null);
+                lock (_dbSink._connectionLock) {
+                    // Compacting needs the file closed. It is skipped while the connection is
+                    // connecting, executing or fetching, and the original open state is restored
+                    // afterwards.
+                    ConnectionState state = _ctxt.Connection.State;
+                    if (state != ConnectionState.Open && state != ConnectionState.Closed) {
+                        return;
                     }
-                }
-                catch { }
-                finally {
-                    if (state == ConnectionState.Open) {
-                        _ctxt.Connection.Open();
+                    try
+                    {
+                        if (state != ConnectionState.Closed) _ctxt.Connection.Close();
+                        using (SqlCeEngine engine = new SqlCeEngine(_ctxt.Connection.ConnectionString))
+                        {
+                            // Passing null compacts in place using the connection's own string, so the
+                            // password is kept.
+                            engine.Compact(null);
+                        }
+                    }
+                    catch { }
+                    finally {
+                        if (state == ConnectionState.Open) {
+                            _ctxt.Connection.Open();
+                        }
                     }
                 }
             }

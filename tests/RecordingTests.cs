@@ -138,6 +138,24 @@ public class RecordingTests
 	}
 
 	[Fact]
+	public void DeletingARecordingWhileTheWriterWritesLosesNoData()
+	{
+		using (var r = new Recording())
+		{
+			int old = r.RecordSample();
+			r.Recorder.Start();
+			for (int i = 0; i < 20000; i++)
+				r.Recorder.Write(i * 0.01, Recording.Event.Id, "message " + i);
+			Thread.Sleep(300);
+			// As the Signal Recordings window deletes: the row, then compaction.
+			Assert.True(r.Sink.DBStuff.DeleteSession(old));
+			r.Sink.DBStuff.CompactDB();
+			r.Recorder.Stop(200.0);
+			Assert.Equal(20000, r.Sink.DBStuff.GetSessions().Single().NumberLogItems);
+		}
+	}
+
+	[Fact]
 	public void RenamesDeletesAndUpdatesSignalIds()
 	{
 		using (var r = new Recording())
