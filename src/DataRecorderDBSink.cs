@@ -1253,13 +1253,14 @@ namespace RobotStudio.UI.DataRecorder
             /// <param name="newValue">New signal id.</param>
             public void UpdateValue(string oldValue, string newValue) {
                 lock (_dbSink._connectionLock) {
-                    // Matches on any substring, so every occurrence of oldValue in each matching Id is
-                    // replaced. For example, "a" to "b" turns "a.ab" into "b.bb".
-                    var oldSignals = _ctxt.GetTable<Signal>().Where(signal => signal.Id.Contains(oldValue)).ToArray();
+                    // Only signals whose Id is oldValue are renamed, not those holding it as a part. An
+                    // ntext column is not compared with = in SQL, so LIKE narrows the rows and the
+                    // exact match is made here.
+                    var oldSignals = _ctxt.GetTable<Signal>().Where(signal => signal.Id.Contains(oldValue)).ToArray().Where(signal => signal.Id == oldValue);
 
                     int rows = 0;
                     foreach (var signal in oldSignals) {
-                        string newId = signal.Id.Replace(oldValue, newValue);
+                        string newId = newValue;
                         rows += _ctxt.ExecuteCommand("UPDATE Signal SET Id = {0} WHERE SignalId = {1}", newId, signal.SignalId);
                     }
                 }

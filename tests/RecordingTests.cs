@@ -172,9 +172,12 @@ public class RecordingTests
 			Assert.Equal(name, oldName);
 			Assert.Equal("Run 1", r.Sink.DBStuff.GetSession(id).Name);
 
-			r.Sink.DBStuff.UpdateValue(@"\R1\", @"\R2\");
+			// Only the signal whose id it is is renamed, not the ids that hold it as a part.
+			r.Sink.DBStuff.UpdateValue(@"Station\IO", @"Cell\IO");
+			Assert.Contains(r.Sink.DBStuff.GetSignals(other), s => s.Id == Recording.Digital.Id);
+			r.Sink.DBStuff.UpdateValue(Recording.Analog.Id, @"Station\R2\Joint1");
 			Assert.Single(r.Sink.DBStuff.GetSignals(other), s => s.Id == @"Station\R2\Joint1");
-			Assert.DoesNotContain(r.Sink.DBStuff.GetSignals(id), s => s.Id.Contains(@"\R1\"));
+			Assert.DoesNotContain(r.Sink.DBStuff.GetSignals(id), s => s.Id == Recording.Analog.Id);
 
 			object sender = null;
 			r.Sink.SessionRemoved += (s, e) => sender = s;
