@@ -66,6 +66,11 @@ namespace RobotStudio.UI.DataRecorder
 				window.Tag = dbSink;
 				UIEnvironment.Windows.Add(window);
 			}
+			// A sink that is not a database sink has no recordings to analyze.
+			if (window == null)
+			{
+				return;
+			}
 			window.Visible = true;
 			DocumentWindow.ActiveDocumentWindow = window;
 			if (session != null)
