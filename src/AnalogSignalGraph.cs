@@ -149,7 +149,7 @@ namespace RobotStudio.UI.DataRecorder
 				_lastPos = pos;
 				Zoom(dir, _startPos, 1.02);
 			}
-			else if (vm.MouseCrossHairs)
+			else if (vm != null && vm.MouseCrossHairs)
 			{
 				// Crosshair guidelines are transient and rebuilt on every move, so the old ones
 				// are removed first.
@@ -175,7 +175,7 @@ namespace RobotStudio.UI.DataRecorder
 		{
 			base.OnMouseLeave(e);
 			var vm = DataContext as VmRoot;
-			if (vm.MouseCrossHairs)
+			if (vm != null && vm.MouseCrossHairs)
 			{
 				vm.RemoveTransientGuidelines();
 			}

@@ -173,8 +173,7 @@ namespace RobotStudio.UI.DataRecorder
         {
             base.OnMouseLeave(e);
             VmRoot root = DataContext as VmRoot;
-            // Assumes a VmRoot DataContext here; a missing one throws on this access.
-            if (root.MouseCrossHairs)
+            if (root != null && root.MouseCrossHairs)
                 root.RemoveTransientGuidelines();
         }
 
