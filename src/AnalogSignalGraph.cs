@@ -225,6 +225,10 @@ namespace RobotStudio.UI.DataRecorder
 				_root.LeftAxis.PropertyChanged -= Axis_PropertyChanged;
 				_root.RightAxis.PropertyChanged -= Axis_PropertyChanged;
 				_root.LiveDataAdded -= _root_LiveDataAdded;
+				foreach (var sig in _subscribedSignals)
+				{
+					sig.PropertyChanged -= AnalogSignal_PropertyChanged;
+				}
 			}
 			_root = e.NewValue as VmRoot;
 			if (_root != null)
@@ -294,8 +298,9 @@ namespace RobotStudio.UI.DataRecorder
 			if (e.PropertyName == "TimeSpan")
 			{
 				// A change in length changes the pixel scale, so segments must be redrawn; the
-				// same length is a pan and existing segments can just be moved.
-				if (Math.Abs(_root.TimeSpan.Length - _visibleTimeSpan.Length) > 0.00001)
+				// same length is a pan and existing segments can just be moved. Before the first
+				// build with a width there is nothing to move.
+				if (_visibleTimeSpan == null || Math.Abs(_root.TimeSpan.Length - _visibleTimeSpan.Length) > 0.00001)
 				{
 					Rebuild();
 				}
@@ -437,15 +442,15 @@ namespace RobotStudio.UI.DataRecorder
 			{
 				if (leftRange == null)
 				{
-					// The first segment's range is reused as the accumulator, so later Add calls
-					// change that segment's own range object.
-					leftRange = vis.LeftRange;
+					// The accumulator is a copy, so later Add calls leave the segment's own range
+					// as it was drawn.
+					leftRange = vis.LeftRange == null ? null : new VmRange(vis.LeftRange.From, vis.LeftRange.To);
 				}
 				else if (vis.LeftRange != null)
 					leftRange.Add(vis.LeftRange);
 				if (rightRange == null)
 				{
-					rightRange = vis.RightRange;
+					rightRange = vis.RightRange == null ? null : new VmRange(vis.RightRange.From, vis.RightRange.To);
 				}
 				else if (vis.RightRange != null)
 					rightRange.Add(vis.RightRange);
