@@ -37,13 +37,13 @@ namespace RobotStudio.UI.DataRecorder
 				_axisCombo.ItemsSource = new VmAxis[] { _vmRoot.LeftAxis, _vmRoot.RightAxis };
 				_colorCombo.ItemsSource = _vmRoot.LineColors;
 
+				UIEnvironment.Idle -= new EventHandler(UIEnvironment_Idle);
 				if (_vmRoot.Online)
 				{
 					_playButton.Visibility = _stopButton.Visibility = Visibility.Visible;
-					// Enabled state of Start and Stop is polled on every idle tick. Each
-					// DataContext change to an online root adds one more handler, and none is ever
-					// removed.
-					UIEnvironment.Idle += (s, args) => this.UpdatePlayStopButtonState();
+					// Enabled state of Start and Stop is polled on every idle tick by one handler,
+					// which Unloaded removes and Loaded adds again.
+					UIEnvironment.Idle += new EventHandler(UIEnvironment_Idle);
 				}
 				else
 				{
@@ -62,6 +62,13 @@ namespace RobotStudio.UI.DataRecorder
 					ToolTipService.SetShowOnDisabled(_stopButton, true);
 				}
 			};
+			Loaded += (sender, e) =>
+			{
+				UIEnvironment.Idle -= new EventHandler(UIEnvironment_Idle);
+				if (_vmRoot != null && _vmRoot.Online)
+					UIEnvironment.Idle += new EventHandler(UIEnvironment_Idle);
+			};
+			Unloaded += (sender, e) => UIEnvironment.Idle -= new EventHandler(UIEnvironment_Idle);
 		}
 		#endregion
 		
@@ -211,6 +218,11 @@ namespace RobotStudio.UI.DataRecorder
 			fixedDoc.Pages.Add(pageContent);
 
 			return fixedDoc;
+		}
+
+		private void UIEnvironment_Idle(object sender, EventArgs e)
+		{
+			UpdatePlayStopButtonState();
 		}
 
 		private void UpdatePlayStopButtonState()

@@ -291,7 +291,8 @@ namespace RobotStudio.UI.DataRecorder
 
 		private void DeleteSelectedSinkSignals()
 		{
-			if (_simulationRunning)
+			// With no sink there are no sink signals to delete.
+			if (_simulationRunning || SelectedSink == null)
 			{
 				return;
 			}
