@@ -56,8 +56,12 @@ namespace RobotStudio.UI.DataRecorder
 							object val = values[j + 1];
 							if (val != null)
 							{
-
-								writer.Write(delimiter + Convert.ToString(val, CultureInfo.InvariantCulture));
+								// A value holding the delimiter or a line break is quoted, so it stays
+								// one field.
+								string text = Convert.ToString(val, CultureInfo.InvariantCulture);
+								if (text.IndexOfAny((delimiter + "\r\n").ToCharArray()) >= 0)
+									text = "\"" + text.Replace("\"", "\"\"") + "\"";
+								writer.Write(delimiter + text);
 							}
 							else
 							{

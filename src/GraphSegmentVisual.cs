@@ -225,6 +225,8 @@ namespace RobotStudio.UI.DataRecorder
 					if (_root.ShowLineMarkers)
 					{
 						const double markerSize = 3;
+						// The figure's start point is not in the stencil; it takes the first place.
+						stencil.Insert(0, p);
 						for (int i = 0; i < stencil.Count; i++)
 						{
 							// Points the source generated at either end get no marker, since they
