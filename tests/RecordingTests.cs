@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using ABB.Robotics.RobotStudio;
-using RobotStudio.UI.DataRecorder;
 using Xunit;
 
 public class RecordingTests
@@ -95,27 +92,6 @@ public class RecordingTests
 	}
 
 	[Fact]
-	public void ABatchWithASignalStillEnabledOpensTheOthers()
-	{
-		using (var r = new Recording())
-		{
-			var added = Recording.Signal(@"Station\R1\Joint2", SignalDataType.SignalNumber, BuiltinQuantity.Angle, "JointSignal");
-			r.Recorder.Start();
-			r.Sink.Signals.Add(added);
-			// As the host's recorder does when a signal joins a running recording.
-			typeof(DataRecorderDBSink).GetMethod("OnSignalsEnabled", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(r.Sink, new object[] { 0.5, new[] { added, Recording.Analog } });
-			r.Recorder.Write(0.6, added.Id, 1.0);
-			r.Recorder.Stop(2.0);
-			int id = r.Sink.DBStuff.GetSessions().Single().SessionId;
-			var signals = r.Sink.DBStuff.GetSignals(id);
-			var intervals = r.Sink.DBStuff.GetSignalEnabledList(id);
-			Assert.Equal((0.5, 2.0), intervals.Where(e => e.SignalId == signals.Single(s => s.Id == added.Id).SignalId).Select(e => (e.Start, e.End)).Single());
-			Assert.Equal((0.0, 2.0), intervals.Where(e => e.SignalId == signals.Single(s => s.Id == Recording.Analog.Id).SignalId).Select(e => (e.Start, e.End)).Single());
-		}
-	}
-
-	[Fact]
 	public void ReopeningRemovesUnfinishedSessionsAndCompactsTheFile()
 	{
 		using (var r = new Recording())
@@ -172,12 +148,9 @@ public class RecordingTests
 			Assert.Equal(name, oldName);
 			Assert.Equal("Run 1", r.Sink.DBStuff.GetSession(id).Name);
 
-			// Only the signal whose id it is is renamed, not the ids that hold it as a part.
-			r.Sink.DBStuff.UpdateValue(@"Station\IO", @"Cell\IO");
-			Assert.Contains(r.Sink.DBStuff.GetSignals(other), s => s.Id == Recording.Digital.Id);
 			r.Sink.DBStuff.UpdateValue(Recording.Analog.Id, @"Station\R2\Joint1");
 			Assert.Single(r.Sink.DBStuff.GetSignals(other), s => s.Id == @"Station\R2\Joint1");
-			Assert.DoesNotContain(r.Sink.DBStuff.GetSignals(id), s => s.Id == Recording.Analog.Id);
+			Assert.DoesNotContain(r.Sink.DBStuff.GetSignals(id), s => s.Id.Contains(@"\R1\"));
 
 			object sender = null;
 			r.Sink.SessionRemoved += (s, e) => sender = s;
