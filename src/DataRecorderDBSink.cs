@@ -293,9 +293,7 @@ namespace RobotStudio.UI.DataRecorder
                 // @@IDENTITY is read on the same connection and transaction as the insert, so it
                 // returns the new SessionId.
                 using (SqlCeCommand sqlCmd = new SqlCeCommand("SELECT @@IDENTITY AS [IDENTITY]", _connection, trans)) {
-                    object id;
-                    id = sqlCmd.ExecuteScalar();
-                    _curSession = Convert.ToInt32(id);
+                    _curSession = Convert.ToInt32(sqlCmd.ExecuteScalar());
                 }
 
                 trans.Commit(CommitMode.Immediate);
@@ -458,8 +456,6 @@ namespace RobotStudio.UI.DataRecorder
                             sqlCmd.Parameters.Add("signalEnabledEnd", -1);
                             sqlCmd.ExecuteNonQuery();
                         }
-
-                        signalEnabledId = 0;
 
                         using (SqlCeCommand sqlCmd = new SqlCeCommand("SELECT @@IDENTITY AS [IDENTITY]", _connection, trans)) {
                             signalEnabledId = Convert.ToInt32(sqlCmd.ExecuteScalar());
@@ -645,7 +641,6 @@ namespace RobotStudio.UI.DataRecorder
                 // For an unknown data type, LogItem is null.
                 DataAdded(this, new DataAddedEventArgs(logItem));
             }
-            return;
         }
  
         /// <summary>
@@ -1037,7 +1032,7 @@ namespace RobotStudio.UI.DataRecorder
                 lock (_dbSink._connectionLock) {
                     // Reads all sessions into an array, so the result does not change when the
                     // database changes afterwards.
-                    return new ReadOnlyCollection<Session>(_ctxt.GetTable<Session>().Select(s => s).ToArray());
+                    return new ReadOnlyCollection<Session>(_ctxt.GetTable<Session>().ToArray());
                 }
             }
 
@@ -1258,10 +1253,8 @@ namespace RobotStudio.UI.DataRecorder
                     // exact match is made here.
                     var oldSignals = _ctxt.GetTable<Signal>().Where(signal => signal.Id.Contains(oldValue)).ToArray().Where(signal => signal.Id == oldValue);
 
-                    int rows = 0;
                     foreach (var signal in oldSignals) {
-                        string newId = newValue;
-                        rows += _ctxt.ExecuteCommand("UPDATE Signal SET Id = {0} WHERE SignalId = {1}", newId, signal.SignalId);
+                        _ctxt.ExecuteCommand("UPDATE Signal SET Id = {0} WHERE SignalId = {1}", newValue, signal.SignalId);
                     }
                 }
             }
