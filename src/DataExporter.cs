@@ -16,29 +16,29 @@ namespace RobotStudio.UI.DataRecorder
 	/// </summary>
 	class DataExporter
 	{
-		private DataRecorderDBSink.DataStore _ctx;
+		private DataRecorderDBSink.DataStore _dataStore;
 
-		public DataExporter(DataRecorderDBSink.DataStore ctx)
+		public DataExporter(DataRecorderDBSink.DataStore dataStore)
 		{
-			_ctx = ctx;
+			_dataStore = dataStore;
 		}
 		public void ExportText(IEnumerable<int> sessionIds, string fileName, bool useSI, string delimiter)
 		{
 			// Deferred query: each session is fetched only when the loop reaches it.
-			IEnumerable<DataRecorderDBSink.Session> sessions = sessionIds.Select(id => _ctx.GetSession(id));
+			IEnumerable<DataRecorderDBSink.Session> sessions = sessionIds.Select(id => _dataStore.GetSession(id));
 
 			using (StreamWriter writer = new StreamWriter(fileName))
 			{
 				foreach (DataRecorderDBSink.Session session in sessions)
 				{
-					var signale = GetSignalList(session);
+					var signals = GetSignalList(session);
 					writer.WriteLine(string.Format(Resources.ExporterHeaderFormat,
 						session.SessionId, session.Start.ToLocalTime().ToString(@"HH:mm:ss"),
 						session.End.HasValue ? session.End.Value.ToLocalTime().ToString(@"HH:mm:ss") : Resources.SessionNotComplete));
 					writer.WriteLine();
 					writer.Write(Resources.ExporterHeaderTime);
 
-					foreach (var signal in signale)
+					foreach (var signal in signals)
 					{
 						writer.Write(delimiter + GetSignalName(signal));
 					}
@@ -49,7 +49,7 @@ namespace RobotStudio.UI.DataRecorder
 						// Invariant culture keeps '.' as the decimal point whatever the user's
 						// locale.
 						writer.Write(Convert.ToString(values[0], CultureInfo.InvariantCulture));
-						for (int j = 0; j < signale.Count; j++)
+						for (int j = 0; j < signals.Count; j++)
 						{
 							// values[0] is the time, so signal j is at j + 1. A null writes an
 							// empty field to keep the columns aligned.
@@ -80,7 +80,7 @@ namespace RobotStudio.UI.DataRecorder
 
 		public void ExportExcel(IEnumerable<int> sessionIds, string fileName, bool useSI)
 		{
-			IEnumerable<DataRecorderDBSink.Session> sessions = sessionIds.Select(id => _ctx.GetSession(id));
+			IEnumerable<DataRecorderDBSink.Session> sessions = sessionIds.Select(id => _dataStore.GetSession(id));
 			string templateDocument = Path.Combine(AppConfiguration.DataDirectory, "DocumentTemplates\\SignalDataTemplate.xlsx");
 
 			using (ExcelDocument document = new ExcelDocument(fileName, templateDocument))
@@ -102,7 +102,7 @@ namespace RobotStudio.UI.DataRecorder
 			// The list is cut to MaxColumnCount-1 before sorting, so store order decides which
 			// signals are kept. DataType decides their column order. Headers and values both use
 			// this list, so they line up.
-			return _ctx.GetSignals(session.SessionId)
+			return _dataStore.GetSignals(session.SessionId)
 				.Take(ExcelDocument.MaxColumnCount-1)	// First col is time
 				.OrderBy(s => s.DataType)
 				.ToList();
@@ -114,22 +114,22 @@ namespace RobotStudio.UI.DataRecorder
 
 			var signals = GetSignalList(session);
 			// Duplicate SignalIds would make ToDictionary throw.
-			var signalRow =signals.ToDictionary(s => s.SignalId, s => signals.IndexOf(s));
+			var signalColumn =signals.ToDictionary(s => s.SignalId, s => signals.IndexOf(s));
 
 			Dictionary<int, object> lastValues = new Dictionary<int, object>();
 
 			// Rows are keyed by time rounded to 3 decimals. Example: 1.2341 and 1.2344 share row
 			// 1.234, and 1.2345 also rounds to 1.234 under decimal's default to-even rounding.
-			var rows = _ctx.GetAllLogItems(session.SessionId)
+			var rows = _dataStore.GetAllLogItems(session.SessionId)
 				.GroupBy(item => Math.Round((decimal)item.Time, 3))
 				.OrderBy(item => item.Key);
 
 			foreach (var timeRow in rows)
 			{
-				var signalCol = new List<object>();
-				rowSet.Add(signalCol);
+				var rowValues = new List<object>();
+				rowSet.Add(rowValues);
 
-				signalCol.Add(timeRow.Key);
+				rowValues.Add(timeRow.Key);
 				foreach (var item in timeRow)
 				{
 					// Values carry forward, so each row shows every signal's latest value, not
@@ -155,22 +155,22 @@ namespace RobotStudio.UI.DataRecorder
 							{
 								val = Quantity.GetBuiltinQuantity(signals[i].Quantity).ActiveMeasuringUnit.ConvertFromSI(val);
 							}
-							signalCol.Add(val);
+							rowValues.Add(val);
 						}
 						else if (value is bool)
-							signalCol.Add((bool)value ? 1 : 0);
+							rowValues.Add((bool)value ? 1 : 0);
 						else if (value is string)
 						{
-							signalCol.Add(ConvertStringData(signals[i], (string)value));
+							rowValues.Add(ConvertStringData(signals[i], (string)value));
 							// Strings are dropped after use, so an event appears only in the row
 							// where it was logged.
 							lastValues.Remove(signals[i].SignalId);
 						}
 						else
-							signalCol.Add(null);
+							rowValues.Add(null);
 					}
 					else
-						signalCol.Add(null);
+						rowValues.Add(null);
 				}
 			}
 			return rowSet;
@@ -212,51 +212,51 @@ namespace RobotStudio.UI.DataRecorder
 			// Style indexes are read from template cells A1 and A2–D2 before those cells are
 			// blanked. They are then reused for headers and for each data type.
 			uint? bold = sheet.GetCellFormat(1, "A");
-			uint? linebreak = sheet.GetCellFormat(2, "A");
+			uint? timeFormat = sheet.GetCellFormat(2, "A");
 			uint? numberFormat = sheet.GetCellFormat(2, "B");
-			uint? dateFormat = sheet.GetCellFormat(2, "C");
-			uint? boldStyle = sheet.GetCellFormat(2, "D");
+			uint? booleanFormat = sheet.GetCellFormat(2, "C");
+			uint? textFormat = sheet.GetCellFormat(2, "D");
 
 			sheet.SetCellValue(1, "A", null, CellValues.String, bold);
 			sheet.SetCellValue(1, "B", null, CellValues.String, bold);
 			sheet.SetCellValue(1, "C", null, CellValues.String, bold);
 			sheet.SetCellValue(1, "D", null, CellValues.String, bold);
 
-			sheet.SetCellValue(2, "A", null, CellValues.Number, linebreak);
+			sheet.SetCellValue(2, "A", null, CellValues.Number, timeFormat);
 			sheet.SetCellValue(2, "B", null, CellValues.Number, numberFormat);
-			sheet.SetCellValue(2, "C", null, CellValues.Number, dateFormat);
-			sheet.SetCellValue(2, "D", null, CellValues.String, boldStyle);
+			sheet.SetCellValue(2, "C", null, CellValues.Number, booleanFormat);
+			sheet.SetCellValue(2, "D", null, CellValues.String, textFormat);
 
-			var signale = GetSignalList(session);
+			var signals = GetSignalList(session);
 			sheet.SetCellValue(1, "A", Resources.ExporterHeaderTime, CellValues.String, bold);
-			for (int i = 0; i < signale.Count; i++)
+			for (int i = 0; i < signals.Count; i++)
 			{
 				// Offset by one to keep the time column first.
-				sheet.SetCellValue(1, i + 1, GetSignalName(signale[i]), CellValues.String, bold);
+				sheet.SetCellValue(1, i + 1, GetSignalName(signals[i]), CellValues.String, bold);
 			}
 
 			// Data starts on row 2, under the header row.
 			uint row = 2;
 			foreach (var values in LoadData(session, useSI))
 			{
-				sheet.SetCellValue(row, "A", values[0], CellValues.Number, linebreak);
-				for (int j = 0; j < signale.Count; j++)
+				sheet.SetCellValue(row, "A", values[0], CellValues.Number, timeFormat);
+				for (int j = 0; j < signals.Count; j++)
 				{
 					object val = values[j + 1];
 
 					// The cell type follows the signal's DataType; other data types leave the cell
 					// unwritten.
-					if (signale[j].DataType == SignalDataType.SignalNumber)
+					if (signals[j].DataType == SignalDataType.SignalNumber)
 					{
 						sheet.SetCellValue(row, j + 1, val, CellValues.Number, numberFormat);
 					}
-					else if (signale[j].DataType == SignalDataType.SignalBoolean)
+					else if (signals[j].DataType == SignalDataType.SignalBoolean)
 					{
-						sheet.SetCellValue(row, j + 1, val, CellValues.Number, dateFormat);
+						sheet.SetCellValue(row, j + 1, val, CellValues.Number, booleanFormat);
 					}
-					else if (signale[j].DataType == SignalDataType.SignalText)
+					else if (signals[j].DataType == SignalDataType.SignalText)
 					{
-						sheet.SetCellValue(row, j + 1, val, CellValues.String, boldStyle);
+						sheet.SetCellValue(row, j + 1, val, CellValues.String, textFormat);
 					}
 				}
 				row++;

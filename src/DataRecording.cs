@@ -87,9 +87,7 @@ namespace RobotStudio.UI.DataRecorder
 			dlg.SetFilter(FileFilterExcel + "|" + FileFilterTextDelimited);
 			dlg.InitialDirectory = AppConfiguration.GetLastUsedPath("SignalAnalyzer", null);
 
-			string sessionName = Resources.SignalRecordingNoSpace;
-
-			dlg.DefaultFileName = sessionName;
+			dlg.DefaultFileName = Resources.SignalRecordingNoSpace;
 			dlg.AddPlaces(AppConfiguration.GetDocumentFolder(FolderType.CommonDocuments, true), AppConfiguration.UserProjectDirectory);
 			DialogCheckBox checkOpenCreatedFile = new DialogCheckBox(Resources.OpenCreatedFile, true);
 			DialogCheckBox checkUseSI = new DialogCheckBox(Resources.UseSiUnits, false);
@@ -147,14 +145,14 @@ namespace RobotStudio.UI.DataRecorder
 		/// </summary>
 		internal static void UpdateAvailableSignals(DataRecorderBase recorder)
 		{
-			List<DataRecorderSignal> sgs = new List<DataRecorderSignal>();
+			List<DataRecorderSignal> availableSignals = new List<DataRecorderSignal>();
 			
 			foreach (var signals in recorder.Sources.Select(s => s.GetSignals()))
 			{
-				sgs.AddRange(signals);
+				availableSignals.AddRange(signals);
 			}
 
-			AvailableSignals = sgs;
+			AvailableSignals = availableSignals;
 		}
 	}
 }

@@ -31,13 +31,13 @@ namespace RobotStudio.UI.DataRecorder
 			if (_dbSink == null && create)
 			{
 				IList<DataRecorderSignal> filter = new List<DataRecorderSignal>();
-				var settingsPath = DBSinkFilePath;
+				var filePath = DBSinkFilePath;
 				// Makes sure the folder exists before the sink is given the path.
-				if (!Directory.Exists(Path.GetDirectoryName(settingsPath)))
+				if (!Directory.Exists(Path.GetDirectoryName(filePath)))
 				{
-					Directory.CreateDirectory(Path.GetDirectoryName(settingsPath));
+					Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 				}
-				_dbSink = new DataRecorderDBSink(SinkName, settingsPath, filter, "");
+				_dbSink = new DataRecorderDBSink(SinkName, filePath, filter, "");
 				_dbSink.UIVisible = true;
 				_dbSink.DisplayName = Resources.OnlineDB;
 				_dbSink.Enabled = true;
