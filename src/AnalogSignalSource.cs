@@ -33,7 +33,7 @@ namespace RobotStudio.UI.DataRecorder
 			else
 			{
 				_points = (from i in _root.DataStore.GetNumberLogItemsBySignal(signalId)
-						   select new Point(i.Time, (double)i.Value)).ToList();
+						   select new Point(i.Time, i.Value)).ToList();
 			}
 		}
 

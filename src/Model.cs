@@ -29,9 +29,9 @@ namespace RobotStudio.UI.DataRecorder
         private double _bias;
 
         public VmAnalogSignal(VmRoot owner,
-            string name, string displayUrl, string sigType, string url,
+            string name, string displayUrl, string tag, string url,
             AnalogSignalSource pointSource, BuiltinQuantity quantity, bool discrete, VmAxis axis)
-            : base(owner, name, displayUrl, sigType, url, pointSource.SignalId)
+            : base(owner, name, displayUrl, tag, url, pointSource.SignalId)
         {
             this.PointSource = pointSource;
             this._axis = axis;
@@ -102,7 +102,9 @@ namespace RobotStudio.UI.DataRecorder
             get { return this._quantity.ActiveMeasuringUnit.DisplayName; }
         }
 
-        public Quantity Quantity { get { return _quantity; } }        public VmRange MinMax
+        public Quantity Quantity { get { return _quantity; } }
+
+        public VmRange MinMax
         {
             get
             {
@@ -201,8 +203,8 @@ namespace RobotStudio.UI.DataRecorder
     public class VmEventSignal : VmSignal
     {
         public VmEventSignal(VmRoot owner,
-            string name, string displayUrl, string sigType, string url, EventDataSource dataSource)
-            : base(owner, name, displayUrl, sigType, url, dataSource.SignalId)
+            string name, string displayUrl, string tag, string url, EventDataSource dataSource)
+            : base(owner, name, displayUrl, tag, url, dataSource.SignalId)
         {
             this.EventSource = dataSource;
         }

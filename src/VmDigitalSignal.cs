@@ -6,8 +6,8 @@ namespace RobotStudio.UI.DataRecorder {
     /// the two always agree.
     /// </summary>
     public class VmDigitalSignal : VmSignal {
-        public VmDigitalSignal(VmRoot owner, string name, string displayUrl, string sigType, string url, DigitalSignalSource dataSource) :
-            base(owner, name, displayUrl, sigType, url, dataSource.SignalId) {
+        public VmDigitalSignal(VmRoot owner, string name, string displayUrl, string tag, string url, DigitalSignalSource dataSource) :
+            base(owner, name, displayUrl, tag, url, dataSource.SignalId) {
             this.SignalSource = dataSource;
         }
 

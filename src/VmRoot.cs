@@ -244,7 +244,7 @@ namespace RobotStudio.UI.DataRecorder {
             // ignored.
             if (logItemNumber != null && signal is VmAnalogSignal)
             {
-                ((VmAnalogSignal)signal).PointSource.AddLivePoint(new Point(logItemNumber.Time, (double)logItemNumber.Value));
+                ((VmAnalogSignal)signal).PointSource.AddLivePoint(new Point(logItemNumber.Time, logItemNumber.Value));
             }
             else if (logItemBit != null && signal is VmDigitalSignal)
             {
@@ -555,7 +555,7 @@ namespace RobotStudio.UI.DataRecorder {
                         analogSignal.SetDefaultBrush(_lineColors[curColorIdx]);
                     }
                     else {
-                        analogSignal.SetDefaultBrush(_lineColors[GetColor(analogSignal.Brush)]);
+                        analogSignal.SetDefaultBrush(_lineColors[GetColorIndex(analogSignal.Brush)]);
                     }
                     // Advances for every analog signal, including those with a remembered brush,
                     // and wraps after the last palette entry. It starts at 0 on every call.
@@ -573,7 +573,7 @@ namespace RobotStudio.UI.DataRecorder {
                         digitalSignal.SetDefaultBrush(_lineColors[5]);
                     }
                     else {
-                        digitalSignal.SetDefaultBrush(_lineColors[GetColor(digitalSignal.Brush)]);
+                        digitalSignal.SetDefaultBrush(_lineColors[GetColorIndex(digitalSignal.Brush)]);
                     }
                     DigitalSignals.Add(digitalSignal);
                 }
@@ -583,7 +583,7 @@ namespace RobotStudio.UI.DataRecorder {
                     if (evtSignal.Brush == null) {
                         evtSignal.SetDefaultBrush(_lineColors[5]);
                     } else {
-                        evtSignal.SetDefaultBrush(_lineColors[GetColor(evtSignal.Brush)]);
+                        evtSignal.SetDefaultBrush(_lineColors[GetColorIndex(evtSignal.Brush)]);
                     }
                     Events.Add(evtSignal);
                 }
@@ -604,7 +604,7 @@ namespace RobotStudio.UI.DataRecorder {
         /// Index of the first palette entry whose colour equals the brush's; returns the palette
         /// count when none matches. Both brushes must be SolidColorBrush or the cast throws.
         /// </summary>
-        private int GetColor(Brush brushSignal) {
+        private int GetColorIndex(Brush brushSignal) {
             int id = 0;
             foreach (Brush brushColor in _lineColors) {
                 if (((SolidColorBrush)brushSignal).Color == ((SolidColorBrush)brushColor).Color) {

@@ -18,17 +18,17 @@ namespace RobotStudio.UI.DataRecorder {
         private Brush _brush;
         private Pen _borderPen;
 
-        public VmSignal(VmRoot owner, string name, string displayUrl, string sigType, string url, int sigId) {
+        public VmSignal(VmRoot owner, string name, string displayUrl, string tag, string url, int sigId) {
             this.Owner = owner;
             this.Name = name;
             // Drops the first backslash segment and any segment starting with '#', strips '/'
             // inside segments, and joins with '/'. E.g. "R\A\#x\B/C" gives "A/BC".
-            this.DisplayUrl = string.Join("/", displayUrl.Split('\\').Skip(1).Select(s => s.Replace("/","")).Where(s => !s.StartsWith("#") ));
+            this.DisplayUrl = string.Join("/", displayUrl.Split('\\').Skip(1).Select(s => s.Replace("/","")).Where(s => !s.StartsWith(DataRecording.UniqueChar) ));
             int sourceEnd = DisplayUrl.LastIndexOf('/');
             // Everything before the last '/'; without one, or with it at index 0, the whole
             // DisplayUrl is used.
             this.Source = sourceEnd > 0 ? DisplayUrl.Substring(0, sourceEnd) : DisplayUrl;
-            this.Tag = sigType;
+            this.Tag = tag;
             this.Url = url;
             this.SignalId = sigId;
 
