@@ -406,18 +406,18 @@ namespace RobotStudio.UI.DataRecorder
 			if (ActualWidth == 0)
 				return;
 			_visibleTimeSpan = _root.TimeSpan;
-			double oldPxWidth = ActualWidth / _visibleTimeSpan.Length;
+			double scale = ActualWidth / _visibleTimeSpan.Length;
 			// One extra segment beyond those needed to fill the width; for a 450 px width that is
 			// ceil(4.5)+1 = 6 segments.
-			int oldVisibleSegments = (int)Math.Ceiling(ActualWidth / _segmentPxWidth) + 1;
-			double tsLen = _segmentPxWidth / oldPxWidth;
+			int visibleSegments = (int)Math.Ceiling(ActualWidth / _segmentPxWidth) + 1;
+			double tsLen = _segmentPxWidth / scale;
 			_fullTimeSpan = new VmRange(
 				_visibleTimeSpan.From,
-				_visibleTimeSpan.From + tsLen * oldVisibleSegments);
+				_visibleTimeSpan.From + tsLen * visibleSegments);
 
 			double height = ActualHeight;
 
-			for (int i = 0; i < oldVisibleSegments; i++)
+			for (int i = 0; i < visibleSegments; i++)
 			{
 				var vis = new GraphSegmentVisual(_segmentPxWidth, _root);
 				vis.Update(
@@ -459,28 +459,28 @@ namespace RobotStudio.UI.DataRecorder
 				leftRange = new VmRange(0, 1.05);
 			if (rightRange == null)
 				rightRange = new VmRange(0, 1.05);
-			var mm = _root.LeftAxisSignals;
-			if (mm.Any())
+			var leftSignals = _root.LeftAxisSignals;
+			if (leftSignals.Any())
 			{
-				double p = mm.Min(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.From));
-				double q = mm.Max(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.To)) - p;
+				double min = leftSignals.Min(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.From));
+				double length = leftSignals.Max(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.To)) - min;
 				// Stops the auto range from growing tighter than 10% of the signals' full
 				// min-to-max span, so near-flat parts don't fill the plot with noise.
-				if (leftRange.Length < 0.1 * q)
+				if (leftRange.Length < 0.1 * length)
 				{
-					double cen = leftRange.From + leftRange.Length / 2;
-					leftRange = new VmRange(cen - 0.1 * q / 2, cen + 0.1 * q / 2);
+					double center = leftRange.From + leftRange.Length / 2;
+					leftRange = new VmRange(center - 0.1 * length / 2, center + 0.1 * length / 2);
 				}
 			}
-			var mm2 = _root.RightAxisSignals;
-			if (mm2.Any())
+			var rightSignals = _root.RightAxisSignals;
+			if (rightSignals.Any())
 			{
-				double p = mm2.Min(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.From));
-				double q = mm2.Max(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.To)) - p;
-				if (rightRange.Length < 0.1 * q)
+				double min = rightSignals.Min(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.From));
+				double length = rightSignals.Max(s => s.Quantity.ActiveMeasuringUnit.ConvertFromSI(s.MinMax.To)) - min;
+				if (rightRange.Length < 0.1 * length)
 				{
-					double cen = rightRange.From + rightRange.Length / 2;
-					rightRange = new VmRange(cen - 0.1 * q / 2, cen + 0.1 * q / 2);
+					double center = rightRange.From + rightRange.Length / 2;
+					rightRange = new VmRange(center - 0.1 * length / 2, center + 0.1 * length / 2);
 				}
 			}
 			// Widens very flat ranges to at least 0.05; for example 2 to 2 becomes 1.975 to 2.025.
@@ -496,9 +496,8 @@ namespace RobotStudio.UI.DataRecorder
 				|| leftRange.To > _root.LeftAxis.Range.To
 				|| leftRange.To < _root.LeftAxis.Range.To - leftRange.Length / 5)
 			{
-				var lr = leftRange;
 				// Adds 5% margin on each side; a 0 to 10 range becomes -0.5 to 10.5.
-				leftRange = new VmRange(lr.From - lr.Length / 20, lr.To + lr.Length / 20);
+				leftRange = new VmRange(leftRange.From - leftRange.Length / 20, leftRange.To + leftRange.Length / 20);
 				_root.LeftAxis.Range = leftRange;
 				autoRange = true;
 			}
@@ -507,8 +506,7 @@ namespace RobotStudio.UI.DataRecorder
 				|| rightRange.To > _root.RightAxis.Range.To
 				|| rightRange.To < _root.RightAxis.Range.To - rightRange.Length / 5)
 			{
-				var rr = rightRange;
-				rightRange = new VmRange(rr.From - rr.Length / 20, rr.To + rr.Length / 20);
+				rightRange = new VmRange(rightRange.From - rightRange.Length / 20, rightRange.To + rightRange.Length / 20);
 				_root.RightAxis.Range = rightRange;
 				autoRange = true;
 			}

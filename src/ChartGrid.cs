@@ -80,13 +80,13 @@ namespace RobotStudio.UI.DataRecorder
 			if (ShowHorizontalLines)
 			{
 				// Horizontal lines
-				double hGridSizeTime = ChartUtils.GetNextGridSize(minLineDistPx * depRange.Length / height);
-				double val = Math.Floor(depRange.From / hGridSizeTime) * hGridSizeTime;
+				double hGridSizeValue = ChartUtils.GetNextGridSize(minLineDistPx * depRange.Length / height);
+				double val = Math.Floor(depRange.From / hGridSizeValue) * hGridSizeValue;
 				while (val < depRange.To)
 				{
 					double y = ChartUtils.SnapPos(ChartUtils.ValueToPos(val, depRange, height));
 					dc.DrawLine(_pen, new Point(0, y), new Point(wid, y));
-					val += hGridSizeTime;
+					val += hGridSizeValue;
 				}
 			}
 		}

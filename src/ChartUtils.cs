@@ -23,13 +23,13 @@ namespace RobotStudio.UI.DataRecorder
 		public static double GetNextGridSize(double value, out int factor)
 		{
 			double div = Math.Pow(10, Math.Ceiling(Math.Log10(value)));
-			double qq = value / div;
-			if (qq >= 0.5)
+			double fraction = value / div;
+			if (fraction >= 0.5)
 			{
 				factor = 10;
 				return div;
 			}
-			if (qq >= 0.2)
+			if (fraction >= 0.2)
 			{
 				factor = 5;
 				return div * 0.5;

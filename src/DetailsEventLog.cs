@@ -83,35 +83,35 @@ namespace RobotStudio.UI.DataRecorder
                 // breaking the xml. Replace those removed:
                 msgXml = msgXml.Replace("<p/>", "\n");
 
-                XNamespace ns = (XNamespace)"urn:abb-robotics-elog-text";
+                XNamespace ns = "urn:abb-robotics-elog-text";
                 // Parse throws on malformed XML, so a bad message fails the constructor rather
                 // than showing partial text.
-                XElement x = XElement.Parse(msgXml);
-                XElement d = x.Element(ns + "Description");
-                XElement c = x.Element(ns + "Consequences");
-                XElement f = x.Element(ns + "Causes");
-                XElement s = x.Element(ns + "Actions");
+                XElement elog = XElement.Parse(msgXml);
+                XElement description = elog.Element(ns + "Description");
+                XElement consequences = elog.Element(ns + "Consequences");
+                XElement causes = elog.Element(ns + "Causes");
+                XElement actions = elog.Element(ns + "Actions");
 
-                if (d != null)
+                if (description != null)
                 {
                     // Sections are appended description, consequences, causes, actions; headers
                     // are only added after the description text.
-                    sb.Append(d.Value.TrimEnd()); //This order must be kept
+                    sb.Append(description.Value.TrimEnd()); //This order must be kept
                 }
 
-                if (c != null)
+                if (consequences != null)
                 {
-                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogConsequences, c.Value);
+                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogConsequences, consequences.Value);
                 }
 
-                if (f != null)
+                if (causes != null)
                 {
-                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogCauses, f.Value);
+                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogCauses, causes.Value);
                 }
 
-                if (s != null)
+                if (actions != null)
                 {
-                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogActions, s.Value);
+                    AppendText(sb, RobotStudio.UI.DataRecorder.Resources.ElogActions, actions.Value);
                 }
 
                 return sb.ToString();

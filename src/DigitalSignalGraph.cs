@@ -90,10 +90,10 @@ namespace RobotStudio.UI.DataRecorder
 
         protected override void OnRender(DrawingContext dc)
         {
-            var timeSource = this.SignalSource;
+            var signalSource = this.SignalSource;
             var timeSpan = this.TimeSpan;
 
-            var signalSegments = timeSource.GetSegments(timeSpan.From, timeSpan.To);
+            var signalSegments = signalSource.GetSegments(timeSpan.From, timeSpan.To);
 
             double w = this.ActualWidth;
             double h = this.ActualHeight;

@@ -276,36 +276,36 @@ namespace RobotStudio.UI.DataRecorder
                         return;
 
                     // retrieve old event and display text
-                    VmEventSignal evsig = (DataContext as VmEventSignal);
+                    VmEventSignal evsig = DataContext as VmEventSignal;
                     int pos = _visibleEvents.IndexOf(events[0]);
                     if (evsig.Url.EndsWith(MotionProperty.ToString()))
                     {
                         // The earlier visible event gives the other target. "-" is shown when none
                         // exists.
-                        var next = pos > 0 ? _visibleEvents[pos - 1] : null;
+                        var previous = pos > 0 ? _visibleEvents[pos - 1] : null;
                         string[] cont = events[0].Text.Split('|');
                         // Motion text is expected to have four '|' fields. The first
                         // comma-separated item of the third field is the target shown.
                         if (cont.Length == 4)
                         {
-                            string curr = cont[2].Split(',').FirstOrDefault();
-                            string nxt = "-";
-                            if (next != null)
+                            string currentTarget = cont[2].Split(',').FirstOrDefault();
+                            string previousTarget = "-";
+                            if (previous != null)
                             {
-                                cont = next.Text.Split('|');
+                                cont = previous.Text.Split('|');
                                 if (cont.Length == 4)
                                 {
-                                    nxt = cont[2].Split(',').FirstOrDefault();
+                                    previousTarget = cont[2].Split(',').FirstOrDefault();
                                 }
                             }
 
-                            string txt = string.Format(RobotStudio.UI.DataRecorder.Resources.TargetCurrentNextFormat, nxt, curr);
+                            string txt = string.Format(RobotStudio.UI.DataRecorder.Resources.TargetCurrentNextFormat, previousTarget, currentTarget);
                             _toolTip.Content = txt + "\n" + RobotStudio.UI.DataRecorder.Resources.ClickMoreInfo;
                         }
                     }
                     else
                     {
-                        string txt0 = (_visibleEvents[pos].Text.Split('|'))[0];
+                        string txt0 = _visibleEvents[pos].Text.Split('|')[0];
                         if (txt0 != "")
                             _toolTip.Content = txt0;
                     }

@@ -250,11 +250,11 @@ namespace RobotStudio.UI.DataRecorder
             if (range == null)
                 return;
 
-            int flags;
+            int factor;
             // The requested step is the value spanned by 30 pixels, which ChartUtils rounds to a
-            // grid size. flags 5 selects a five-part minor subdivision; any other value gives
+            // grid size. factor 5 selects a five-part minor subdivision; any other value gives
             // tenths.
-            double gridSize = ChartUtils.GetNextGridSize((30.0 * range.Length) / height, out flags);
+            double gridSize = ChartUtils.GetNextGridSize((30.0 * range.Length) / height, out factor);
             double start = Math.Ceiling(range.From/gridSize)*gridSize;
 
             #region Draw major lines
@@ -280,7 +280,7 @@ namespace RobotStudio.UI.DataRecorder
             #endregion
 
             #region Draw minor lines
-            double dMinors = flags == 5 ? gridSize/5.0 : gridSize/10.0;
+            double dMinors = factor == 5 ? gridSize/5.0 : gridSize/10.0;
 
             int c = 0;
             // Minor ticks start one grid step below the first label so the ticks below it are
@@ -291,7 +291,7 @@ namespace RobotStudio.UI.DataRecorder
                 Pen p = _minorTickPen;
                 int lineLength = 2;
 
-                if (flags == 5)
+                if (factor == 5)
                 {
                     if (c % 5 == 0)
                     {
