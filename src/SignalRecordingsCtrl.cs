@@ -103,8 +103,7 @@ namespace RobotStudio.UI.DataRecorder
                }
                else
                {
-                  double durationX = sessionX.Duration.Value;
-                  comparison = durationX.CompareTo(sessionY.Duration.Value);
+                  comparison = sessionX.Duration.Value.CompareTo(sessionY.Duration.Value);
                }
                break;
 
@@ -269,7 +268,7 @@ namespace RobotStudio.UI.DataRecorder
          ItemComparer sorter = (ItemComparer)listViewRecordings.ListViewItemSorter;
          // Clicking the sorted column while it is ascending flips it to descending. Every other
          // click sorts ascending.
-         SortOrder sorting = (SortOrder)(sorter.Column == e.Column && sorter.Sorting == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending);
+         SortOrder sorting = sorter.Column == e.Column && sorter.Sorting == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
          listViewRecordings.ListViewItemSorter = new ItemComparer(e.Column, sorting);
       }
 

@@ -281,7 +281,7 @@ namespace RobotStudio.UI.DataRecorder
 			DeleteSelectedSinkSignals();
 		}
 
-		private void treeViewSinks_PreviewKeyUp_1(object sender, System.Windows.Input.KeyEventArgs e)
+		private void treeViewSinks_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
 		{
 			if (e.Key == System.Windows.Input.Key.Delete)
 			{
@@ -316,7 +316,7 @@ namespace RobotStudio.UI.DataRecorder
 			_needUpdateCheckState = true;
 		}
 
-		private void treeViewSources_PreviewKeyUp_1(object sender, System.Windows.Input.KeyEventArgs e)
+		private void treeViewSources_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
 		{
 			if (e.Key == System.Windows.Input.Key.Space)
 			{
@@ -535,9 +535,9 @@ namespace RobotStudio.UI.DataRecorder
 			for (int i = 0; i < parts.Length; i++)
 			{
 				string part = parts[i];
-				if (part.StartsWith("#"))
+				if (part.StartsWith(DataRecording.UniqueChar))
 				{
-					uniqueId = part.Substring("#".Length);
+					uniqueId = part.Substring(DataRecording.UniqueChar.Length);
 				}
 				else
 				{
