@@ -31,7 +31,7 @@ namespace RobotStudio.UI.DataRecorder
             _textToDrawing = new Dictionary<string, DrawingGroup>();
 
             double w = this.ActualWidth;
-            double ww = 4;
+            double margin = 4;
 
             VmRange timeSpan = this.TimeSpan;
             if (timeSpan == null)
@@ -52,7 +52,7 @@ namespace RobotStudio.UI.DataRecorder
             {
                 double x = ChartUtils.SnapPos(ChartUtils.TimeToPos(t, timeSpan, w));
                 // Labels within 4 pixels of the right edge are skipped so they are not clipped.
-                if (x > w - ww)
+                if (x > w - margin)
                     continue;
                 string text = t.ToString("0.###");
 
@@ -70,7 +70,7 @@ namespace RobotStudio.UI.DataRecorder
                 }
                 _textToDrawing[text] = image;
 
-                dc.PushTransform(new TranslateTransform(x, ww));
+                dc.PushTransform(new TranslateTransform(x, margin));
                 dc.DrawDrawing(image);
                 dc.Pop();
             }
@@ -107,7 +107,7 @@ namespace RobotStudio.UI.DataRecorder
                 }
                 lineindex++;
                 var x = ChartUtils.SnapPos(ChartUtils.TimeToPos(t, timeSpan, w));
-                if (x < ww || x > w)
+                if (x < margin || x > w)
                     continue;
 
                 // Ticks are centred on the axis line and offset by half a pixel to keep them
